@@ -77,20 +77,13 @@ public class SoundManager : MonoBehaviour
             return;
         }
 
-        try
-        {
-            XmlDocument doc = new XmlDocument();
-            doc.XmlResolver = null;
-            doc.LoadXml(xml);
+        XmlDocument doc = new XmlDocument();
+        doc.XmlResolver = null;
+        doc.LoadXml(xml);
 
-            XmlElement root = doc["option"];
-            if (root.HasAttribute("bgm")) _enableBGM = Convert.ToBoolean(root.GetAttribute("bgm"));
-            if (root.HasAttribute("effect")) _enableEffect = Convert.ToBoolean(root.GetAttribute("effect"));
-        }
-        catch (Exception e)
-        {
-            Debug.LogError("option load fail : " + e.Message);
-        }
+        XmlElement root = doc["option"];
+        _enableBGM = Convert.ToBoolean(root.GetAttribute("bgm"));
+        _enableEffect = Convert.ToBoolean(root.GetAttribute("effect"));
     }
 
     public static void Save()

@@ -42,7 +42,7 @@ public static class Util
         WriteFile(Encrypt(text), name);
     }
 
-    // The plain text of an encrypted file, or null when there is no file (or it can't be read).
+    // The plain text of an encrypted file, or null when there is no file.
     public static string ReadStringFromFile(string name)
     {
         string data = ReadEncryFromFile(name);
@@ -51,15 +51,7 @@ public static class Util
             return null;
         }
 
-        try
-        {
-            return Decrypt(data);
-        }
-        catch (Exception e)
-        {
-            Debug.LogError("decrypt fail : " + name + " " + e.Message);
-            return null;
-        }
+        return Decrypt(data);
     }
 
     // The stored (encrypted) text as it is, e.g. for the cloud; null when there is no file.
@@ -118,11 +110,6 @@ public static class Util
             aes.Key = GetKey();
 
             int ivLength = aes.BlockSize / 8;
-            if (data.Length < ivLength)
-            {
-                throw new CryptographicException("too short");
-            }
-
             byte[] iv = new byte[ivLength];
             byte[] cipher = new byte[data.Length - ivLength];
             Buffer.BlockCopy(data, 0, iv, 0, ivLength);
@@ -137,11 +124,6 @@ public static class Util
     //--------------------------------
     public static Transform FindDepthChild(Transform parent, string name)
     {
-        if (parent == null)
-        {
-            return null;
-        }
-
         for (int i = 0; i < parent.childCount; ++i)
         {
             Transform child = parent.GetChild(i);
@@ -173,11 +155,6 @@ public static class Util
     //--------------------------------
     public static string TimeToStringMS(long seconds)
     {
-        if (seconds < 0)
-        {
-            seconds = 0;
-        }
-
         return string.Format("{0:00}:{1:00}", seconds / 60, seconds % 60);
     }
 
@@ -187,10 +164,6 @@ public static class Util
     public static string SecTimeToStringHMS(float seconds)
     {
         long sec = (long)seconds;
-        if (sec < 0)
-        {
-            sec = 0;
-        }
 
         return string.Format("{0:00}:{1:00}:{2:00}", sec / 3600, (sec % 3600) / 60, sec % 60);
     }

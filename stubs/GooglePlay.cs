@@ -187,8 +187,6 @@ public class GooglePlaySavedGamesManager : SA.Common.Pattern.Singleton<GooglePla
 
 	private static string FileOf(string name)
 	{
-		if (string.IsNullOrEmpty(name) || Path.GetFileName(name) != name)
-			throw new ArgumentException("bad snapshot name: " + name);
 		return Path.Combine(CloudFolder, name);
 	}
 

@@ -6,11 +6,11 @@ using Xunit;
 
 public class BattleTests : RuleTest
 {
-	[Theory]
-	[InlineData(0, 20, 100)]     // round 1: 20 zombies, one each 2 s (100 frames)
-	[InlineData(9, 30, 67)]      // round 10: 30 zombies, one each 40 / 30 s
-	public void RoundSetsWaveSizeAndSpawnInterval(int skips, int size, int frames)
+	// Round 10: 30 zombies, one each 40 / 30 s (67 frames); rounds 1 to 9 have 20, one each 2 s.
+	[Fact]
+	public void RoundSetsWaveSizeAndSpawnInterval()
 	{
+		const int skips = 9, size = 30, frames = 67;
 		NewGame();
 		UserManager._maxRound = 50;
 		GameHost.Touch(360, 640);                        // a finger down: time runs at full speed

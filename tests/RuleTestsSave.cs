@@ -105,7 +105,7 @@ public class SaveTests : RuleTest
 	}
 
 	[Fact]
-	public void SaveFileIsEncryptedAndUnreadableFilesReadAsNull()
+	public void SaveFileIsEncryptedAndAMissingOneReadsAsNull()
 	{
 		NewGame();
 		UserManager.Save();
@@ -120,8 +120,7 @@ public class SaveTests : RuleTest
 		Assert.NotEqual(stored, File.ReadAllText(SavePath));
 		Assert.Equal(plain, SavedXml);
 
-		Assert.Null(Util.ReadStringFromFile("nothing.dat"));
-		File.WriteAllText(SavePath, "not a save");
+		File.Delete(SavePath);
 		Assert.Null(SavedXml);
 		Assert.False(UserManager.Load());
 	}

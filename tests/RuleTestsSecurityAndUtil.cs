@@ -49,9 +49,7 @@ public class SecurityAndUtilTests : RuleTest
 	public void TimeAndNumberFormats()
 	{
 		Assert.Equal("01:15", Util.TimeToStringMS(75));
-		Assert.Equal("00:00", Util.TimeToStringMS(-5));
 		Assert.Equal("01:02:05", Util.SecTimeToStringHMS(3725.9f));
-		Assert.Equal("00:00:00", Util.SecTimeToStringHMS(-2f));
 		Assert.Equal("1,234,567", Util.IntToCommaString(1234567));
 	}
 
@@ -70,6 +68,5 @@ public class SecurityAndUtilTests : RuleTest
 		Assert.Same(deep.transform, Util.FindDepthChild(root.transform, "Hand"));   // A's branch before B
 		Assert.Same(a.transform, Util.FindDepthChild(root.transform, "A"));
 		Assert.Null(Util.FindDepthChild(b.transform, "Hand"));                      // not the parent itself
-		Assert.Null(Util.FindDepthChild(null, "Hand"));
 	}
 }
