@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using System.Collections.Generic;
 using System.Xml;
 
 //========================================
@@ -25,8 +24,6 @@ public class SoundManager : MonoBehaviour
     // The last music asked for, started again when music is turned back on
     private string _bgmPath;
     private bool _bgmLoop;
-
-    private Dictionary<string, AudioClip> _clipList = new Dictionary<string, AudioClip>();
 
     public void Awake()
     {
@@ -145,7 +142,7 @@ public class SoundManager : MonoBehaviour
             return;
         }
 
-        AudioClip clip = _instance.GetClip(path);
+        AudioClip clip = Resources.Load<AudioClip>(path);
         if (clip == null)
         {
             return;
@@ -172,7 +169,7 @@ public class SoundManager : MonoBehaviour
         }
 
         Initialize();
-        PlayEffect(_instance.GetClip(path));
+        PlayEffect(Resources.Load<AudioClip>(path));
     }
 
     public static void PlayEffect(AudioClip clip)
@@ -184,23 +181,5 @@ public class SoundManager : MonoBehaviour
 
         Initialize();
         _instance._effectSource.PlayOneShot(clip);
-    }
-
-    //--------------------------------
-    private AudioClip GetClip(string path)
-    {
-        if (string.IsNullOrEmpty(path))
-        {
-            return null;
-        }
-
-        AudioClip clip;
-        if (!_clipList.TryGetValue(path, out clip) || clip == null)
-        {
-            clip = Resources.Load<AudioClip>(path);
-            _clipList[path] = clip;
-        }
-
-        return clip;
     }
 }

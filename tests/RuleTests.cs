@@ -41,6 +41,17 @@ public abstract class RuleTest : GameTest
 		Wait(0.04f);
 	}
 
+	// From the lobby: a battle given up (Pause, Giveup, OK) with the score at points.
+	protected static void GiveUpWithPoints(int points)
+	{
+		Tap("Play");
+		Wait(0.5f);
+		Tap("Pause");
+		Tap("Giveup");
+		ObjectManager.SetPoint(points);
+		Tap("OK");
+	}
+
 	// Kills every live zombie, as a squad that never misses would.
 	protected static void KillAll()
 	{

@@ -143,12 +143,7 @@ public class RewardTests : RuleTest
 	{
 		NewGame();
 		UserManager.SetSkillLevel(SKILL.FOOD_BONUS, 3);  // +15 %
-		Tap("Play");
-		Wait(0.5f);
-		Tap("Pause");
-		Tap("Giveup");
-		ObjectManager.SetPoint(1000);
-		Tap("OK");
+		GiveUpWithPoints(1000);
 
 		Assert.Equal(PLAY_MODE.END, PlayScene._mode);
 		Assert.Equal(1150, (long)UserManager._lastPoint);
@@ -165,12 +160,7 @@ public class RewardTests : RuleTest
 	{
 		NewGame();
 		UserManager.SetSkillLevel(SKILL.AD_BONUS, 1);    // +10 %
-		Tap("Play");
-		Wait(0.5f);
-		Tap("Pause");
-		Tap("Giveup");
-		ObjectManager.SetPoint(1000);
-		Tap("OK");
+		GiveUpWithPoints(1000);
 		Wait(4);
 		Assert.Equal(PLAY_MODE.RESULT, PlayScene._mode);
 		string screen = Screen();
