@@ -12,7 +12,7 @@ public static class Util
 {
     // Key of the save file cipher. Files are AES encrypted with SHA-256(KEY), a fresh IV in front,
     // and stored as Base64 text.
-    private static string KEY = "ixlara.sixkillers.save.5f3a9c";
+    private static string KEY = "zombie.defence.save.5f3a9c";
     private static byte[] _keyBytes = null;
     // UTF-8 without a byte order mark, so the stored text is plain Base64
     private static UTF8Encoding _encoding = new UTF8Encoding(false);

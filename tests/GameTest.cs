@@ -9,7 +9,7 @@ using Xunit;
 
 public abstract class GameTest : IDisposable
 {
-	protected readonly string Dir = Path.Combine(Path.GetTempPath(), "sixkillers-test-" + Guid.NewGuid().ToString("N"));
+	protected readonly string Dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 
 	protected GameTest()
 	{

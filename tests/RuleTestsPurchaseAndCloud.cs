@@ -34,7 +34,7 @@ public class PurchaseTests : RuleTest
 			Assert.DoesNotContain("Loading...", Screen());
 			string orders = Util.ReadStringFromFile("esave_p.dat");
 			Assert.Contains("tID=\"GPA.TEST-", orders);
-			Assert.Contains("pID=\"com.example.sixkillers.food2\"", orders);
+			Assert.Contains("pID=\"" + DataManager.GetShopData(2)._pID + "\"", orders);
 			Assert.Contains("finish=\"False\"", orders);
 			Assert.Equal(1000, UserManager.GetFood());
 			Assert.DoesNotContain("Purchase complete!", Screen());
@@ -54,7 +54,7 @@ public class CloudTests : RuleTest
 
 	public CloudTests() { _finished = ok => _result = ok; }
 
-	string Snapshot { get { return Path.Combine(GooglePlaySavedGamesManager.CloudFolder, "com.ixlara.sixkillers.key"); } }
+	string Snapshot { get { return Directory.GetFiles(GooglePlaySavedGamesManager.CloudFolder)[0]; } }
 
 	// LoadFromCloud, its popup's text, then OK; what OnLoadFinish reported.
 	bool? LoadFromCloud(string popup)
