@@ -48,14 +48,6 @@ public class DataManager : MonoBehaviour
 	//--------------------------------
 	private void Load()
 	{
-		_weaponList.Clear();
-		_weaponDic.Clear();
-		_characterDic.Clear();
-		_bossDic.Clear();
-		_skillDic.Clear();
-		_missionList.Clear();
-		_shopDic.Clear();
-
 		// 무기 (kept in table order for the armory and the inventory sort)
 		JsonData table = LoadTable("weapons");
 		for(int i = 0; i < table.Count; ++i)
@@ -244,7 +236,7 @@ public class DataManager : MonoBehaviour
 	public static WeaponData GetWeaponData(string name)
 	{
 		WeaponData d;
-		if(name != null && _instance._weaponDic.TryGetValue(name, out d))
+		if(_instance._weaponDic.TryGetValue(name, out d))
 			return d;
 		return null;
 	}

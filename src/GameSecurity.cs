@@ -55,26 +55,6 @@ namespace GameSecurity
             return v.Value;
         }
 
-        public static SInt32 operator ++(SInt32 v)
-        {
-            return new SInt32(v.Value + 1);
-        }
-
-        public static SInt32 operator --(SInt32 v)
-        {
-            return new SInt32(v.Value - 1);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is SInt32 && ((SInt32)obj).Value == Value;
-        }
-
-        public override int GetHashCode()
-        {
-            return Value.GetHashCode();
-        }
-
         public override string ToString()
         {
             return Value.ToString();
@@ -110,26 +90,6 @@ namespace GameSecurity
             return v.Value;
         }
 
-        public static SInt64 operator ++(SInt64 v)
-        {
-            return new SInt64(v.Value + 1);
-        }
-
-        public static SInt64 operator --(SInt64 v)
-        {
-            return new SInt64(v.Value - 1);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is SInt64 && ((SInt64)obj).Value == Value;
-        }
-
-        public override int GetHashCode()
-        {
-            return Value.GetHashCode();
-        }
-
         public override string ToString()
         {
             return Value.ToString();
@@ -163,21 +123,6 @@ namespace GameSecurity
         public static implicit operator float(SFloat v)
         {
             return v.Value;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is SFloat && ((SFloat)obj).Value == Value;
-        }
-
-        public override int GetHashCode()
-        {
-            return Value.GetHashCode();
-        }
-
-        public override string ToString()
-        {
-            return Value.ToString();
         }
     }
 }

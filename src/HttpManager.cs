@@ -18,8 +18,8 @@ public class HttpManager : MonoBehaviour
 
     private static HttpManager _instance = null;
 
-    // One client for every request; a request without an answer in 10 s fails.
-    private static HttpClient _client = new HttpClient() { Timeout = TimeSpan.FromSeconds(10) };
+    // One client for every request
+    private static HttpClient _client = new HttpClient();
 
     public void Awake()
     {
@@ -47,17 +47,7 @@ public class HttpManager : MonoBehaviour
     {
         Initialize();
 
-        // The caller reuses its dictionary, so the fields are copied now.
-        Dictionary<string, string> fields = new Dictionary<string, string>();
-        if (post != null)
-        {
-            foreach (KeyValuePair<string, string> pair in post)
-            {
-                fields[pair.Key] = pair.Value;
-            }
-        }
-
-        Task<HttpParam> task = Send(url, fields);
+        Task<HttpParam> task = Send(url, post);
         _instance.StartCoroutine(_instance.WaitForResult(id, task, callback));
     }
 
@@ -91,15 +81,6 @@ public class HttpManager : MonoBehaviour
         }
         while (!task.IsCompleted);
 
-        HttpParam result = task.Result;
-        if (result._error)
-        {
-            Debug.Log("http error : " + result._result);
-        }
-
-        if (callback != null)
-        {
-            callback(id, result);
-        }
+        callback(id, task.Result);
     }
 }

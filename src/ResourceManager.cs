@@ -13,7 +13,6 @@ public class ResourceManager : MonoBehaviour
     private Dictionary<Object, GameObjectCache> _cacheList = new Dictionary<Object, GameObjectCache>();
     // Which pool a copy came from, so Release can take it back
     private Dictionary<GameObject, GameObjectCache> _ownerList = new Dictionary<GameObject, GameObjectCache>();
-    private int _ownerCheckCount = 1024;
     // Copies waiting for ReleaseAtTime
     private List<ResourceReleaseTimer> _releaseList = new List<ResourceReleaseTimer>();
 
@@ -80,12 +79,6 @@ public class ResourceManager : MonoBehaviour
         Initialize();
 
         Object prefab = LoadObject(path);
-        if (prefab == null)
-        {
-            Debug.LogWarning("ResourceManager.PreLoad : no resource " + path);
-            return;
-        }
-
         GameObjectCache cache = _instance.GetCache(prefab);
 
         // copies destroyed by a scene load are made again here, under the manager
@@ -104,33 +97,16 @@ public class ResourceManager : MonoBehaviour
     //--------------------------------
     public static GameObject Load(string path, Transform parent, Vector3 pos)
     {
-        Object prefab = LoadObject(path);
-        if (prefab == null)
-        {
-            Debug.LogWarning("ResourceManager.Load : no resource " + path);
-            return null;
-        }
-
-        return Load(prefab, parent, pos);
+        return Load(LoadObject(path), parent, pos);
     }
 
     public static GameObject Load(Object prefab, Transform parent, Vector3 pos)
     {
         Initialize();
 
-        if (prefab == null)
-        {
-            return null;
-        }
-
         GameObjectCache cache = _instance.GetCache(prefab);
         GameObject obj = cache.GetObject();
-        if (obj == null)
-        {
-            return null;
-        }
-
-        _instance.AddOwner(obj, cache);
+        _instance._ownerList[obj] = cache;
         // a copy handed out again must not be released by an old timer
         _instance.CancelRelease(obj);
 
@@ -210,13 +186,6 @@ public class ResourceManager : MonoBehaviour
     //--------------------------------
     private GameObjectCache GetCache(Object prefab)
     {
-        // a component stands for its GameObject
-        Component component = prefab as Component;
-        if (component != null)
-        {
-            prefab = component.gameObject;
-        }
-
         GameObjectCache cache;
         if (!_cacheList.TryGetValue(prefab, out cache))
         {
@@ -226,31 +195,6 @@ public class ResourceManager : MonoBehaviour
         }
 
         return cache;
-    }
-
-    private void AddOwner(GameObject obj, GameObjectCache cache)
-    {
-        _ownerList[obj] = cache;
-
-        // forget copies that scene loads destroyed
-        if (_ownerList.Count > _ownerCheckCount)
-        {
-            List<GameObject> dead = new List<GameObject>();
-            foreach (GameObject go in _ownerList.Keys)
-            {
-                if (go == null)
-                {
-                    dead.Add(go);
-                }
-            }
-
-            for (int i = 0; i < dead.Count; ++i)
-            {
-                _ownerList.Remove(dead[i]);
-            }
-
-            _ownerCheckCount = Mathf.Max(1024, _ownerList.Count * 2);
-        }
     }
 
     private void CancelRelease(GameObject obj)

@@ -38,15 +38,7 @@ public class StringManager : MonoBehaviour
 
     private void Load()
     {
-        _stringList.Clear();
-
         TextAsset asset = Resources.Load<TextAsset>(TABLE_PATH);
-        if (asset == null || string.IsNullOrEmpty(asset.text))
-        {
-            Debug.LogError("string table not found : " + TABLE_PATH);
-            return;
-        }
-
         Dictionary<string, string> table = JsonMapper.ToObject<Dictionary<string, string>>(asset.text);
         foreach (KeyValuePair<string, string> pair in table)
         {
@@ -60,11 +52,6 @@ public class StringManager : MonoBehaviour
     //--------------------------------
     public static string GetString(string key)
     {
-        if (key == null)
-        {
-            return string.Empty;
-        }
-
         Initialize();
 
         string text;

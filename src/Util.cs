@@ -25,15 +25,10 @@ public static class Util
         return Path.Combine(Application.persistentDataPath, name);
     }
 
-    // Writes through a temporary file so a save is never left half written.
     private static void WriteFile(string text, string name)
     {
         Directory.CreateDirectory(Application.persistentDataPath);
-
-        string path = GetPath(name);
-        string temp = path + ".tmp";
-        File.WriteAllText(temp, text, _encoding);
-        File.Move(temp, path, true);
+        File.WriteAllText(GetPath(name), text, _encoding);
     }
 
     // Plain text in, encrypted file out.
@@ -103,7 +98,7 @@ public static class Util
 
     private static string Decrypt(string text)
     {
-        byte[] data = Convert.FromBase64String(text.Trim());
+        byte[] data = Convert.FromBase64String(text);
 
         using (Aes aes = Aes.Create())
         {

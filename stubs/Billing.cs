@@ -36,7 +36,6 @@ public class BillingResult
 {
 	public const int OK = 0;
 	public const int USER_CANCELED = 1;
-	public const int ITEM_NOT_OWNED = 8;
 
 	public bool IsSuccess;
 	public int Response;
@@ -130,11 +129,6 @@ public class AndroidInAppPurchaseManager : MonoBehaviour
 		Later(() =>
 		{
 			GooglePurchaseTemplate p = Inventory.Purchases.Find(x => x.SKU == SKU && x.State == GooglePurchaseState.PURCHASED);
-			if (p == null)
-			{
-				Answer(ActionProductConsumed, new BillingResult(BillingResult.ITEM_NOT_OWNED, "Item not owned: " + SKU));
-				return;
-			}
 			Inventory.Purchases.Remove(p);
 			Answer(ActionProductConsumed, new BillingResult(BillingResult.OK, "Consumed: " + SKU, p));
 		});

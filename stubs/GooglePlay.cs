@@ -142,21 +142,13 @@ public class GooglePlaySavedGamesManager : SA.Common.Pattern.Singleton<GooglePla
 		Later(() =>
 		{
 			GP_SpanshotLoadResult result = new GP_SpanshotLoadResult();
-			try
-			{
-				Directory.CreateDirectory(CloudFolder);
-				File.WriteAllText(FileOf(name), data ?? string.Empty);
-				result.IsSucceeded = true;
-				result.Message = "Snapshot saved: " + name;
-				result.Snapshot = SnapshotOf(FileOf(name));
-				AvailableGameSaves.RemoveAll(m => m.Title == name);
-				AvailableGameSaves.Add(result.Snapshot.meta);
-			}
-			catch (Exception e)
-			{
-				result.IsSucceeded = false;
-				result.Message = "Snapshot not saved: " + e.Message;
-			}
+			Directory.CreateDirectory(CloudFolder);
+			File.WriteAllText(FileOf(name), data ?? string.Empty);
+			result.IsSucceeded = true;
+			result.Message = "Snapshot saved: " + name;
+			result.Snapshot = SnapshotOf(FileOf(name));
+			AvailableGameSaves.RemoveAll(m => m.Title == name);
+			AvailableGameSaves.Add(result.Snapshot.meta);
 			if (ActionGameSaveResult != null)
 				ActionGameSaveResult(result);
 		});

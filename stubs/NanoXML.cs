@@ -14,7 +14,6 @@ public class NanoXMLDocument
 		try
 		{
 			XmlDocument doc = new XmlDocument();
-			doc.XmlResolver = null;
 			doc.LoadXml(xmlString);
 			RootNode = new NanoXMLNode(doc.DocumentElement);
 		}

@@ -353,12 +353,6 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            if (routine == null) return null;
-            if (!owner.gameObject.activeInHierarchy)
-            {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
-                return null;
-            }
             var co = new Coroutine { _owner = owner, _routine = routine };
             if (owner._coroutines == null) owner._coroutines = new List<Coroutine>();
             owner._coroutines.Add(co);
@@ -433,7 +427,6 @@ namespace UnityEngine
         internal static void QueueDestroy(Object obj)
         {
             if (obj == null) return;
-            if (obj is GameObject g && g._asset) { Debug.LogError("Destroying assets is not permitted to avoid data loss."); return; }
             _destroyQueue.Add(obj);
         }
 
@@ -447,7 +440,6 @@ namespace UnityEngine
                 {
                     if (o._destroyed) continue;
                     if (o is GameObject g) DestroyNow(g);
-                    else if (o is Transform t) Debug.LogError("Destroying the transform component is not allowed.");
                     else if (o is Component c)
                     {
                         c._gameObject._components.RemoveAt(IndexOf(c._gameObject._components, c));
@@ -484,7 +476,6 @@ namespace UnityEngine
 
         internal static AsyncOperation LoadScene(string name)
         {
-            if (!_scenes.ContainsKey(name)) throw new ArgumentException("Scene '" + name + "' is not registered.");
             _pendingScene = name;
             _pendingOp = new AsyncOperation();
             return _pendingOp;
@@ -527,10 +518,8 @@ namespace UnityEngine
 
         internal static Object Instantiate(Object original, Transform parent)
         {
-            if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original as GameObject;
             if (source == null && original is Component oc) source = oc._gameObject;
-            if (source == null) return original.CloneShallow();
 
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             var pairs = new List<Component>();
@@ -555,19 +544,9 @@ namespace UnityEngine
             if (src._transform is RectTransform) MakeRect(g);
             Transform t = g._transform, st = src._transform;
             if (parent is object) Reparent(t, parent);
-            if (parent is null && st._parent is object)
-            {
-                // A copy without a parent keeps the original's world placement.
-                t._localPosition = st.position;
-                t._localRotation = st.rotation;
-                t._localScale = st.lossyScale;
-            }
-            else
-            {
-                t._localPosition = st._localPosition;
-                t._localRotation = st._localRotation;
-                t._localScale = st._localScale;
-            }
+            t._localPosition = st._localPosition;
+            t._localRotation = st._localRotation;
+            t._localScale = st._localScale;
             map[src] = g;
             map[st] = t;
             pairs.Add(st);
@@ -602,21 +581,8 @@ namespace UnityEngine
                     return null;
                 case Object o:
                     return map.TryGetValue(o, out Object c) ? c : o;
-                case Array a:
-                {
-                    Array copy = (Array)a.Clone();
-                    if (typeof(Object).IsAssignableFrom(a.GetType().GetElementType()))
-                        for (int i = 0; i < copy.Length; i++) copy.SetValue(Remap(a.GetValue(i), map), i);
-                    return copy;
-                }
                 case Events.UnityEvent e:
                     return e.CopyFor(map);
-                case IList list when value.GetType().IsGenericType:
-                {
-                    var copy = (IList)Activator.CreateInstance(value.GetType());
-                    foreach (object item in list) copy.Add(Remap(item, map));
-                    return copy;
-                }
                 default:
                     return value;
             }
@@ -678,8 +644,6 @@ namespace UnityEngine
 
         static bool Serializable(Type t)
         {
-            if (t.IsArray) return t.GetArrayRank() == 1 && Serializable(t.GetElementType());
-            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
             if (typeof(Events.UnityEvent).IsAssignableFrom(t)) return true;
             if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsAbstract || t.IsGenericType || t == typeof(object)) return false;

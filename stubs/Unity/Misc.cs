@@ -109,7 +109,6 @@ namespace UnityEngine
 
         public MainModule main { get { return new MainModule { _ps = this }; } }
 
-        public bool isPlaying { get { return _playing; } }
         public void Play() { _playing = true; }
         public void Stop() { _playing = false; }
 

@@ -25,9 +25,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) { return !(a == b); }
         public override bool Equals(object o) { return o is Object u ? this == u : (o == null && IsNull(this)); }
         public override int GetHashCode() { return base.GetHashCode(); }
-        public override string ToString() { return name + " (" + GetType().FullName + ")"; }
-
-        internal Object CloneShallow() { return (Object)MemberwiseClone(); }
 
         // Takes effect at the end of the frame.
         public static void Destroy(Object obj) { Engine.QueueDestroy(obj); }

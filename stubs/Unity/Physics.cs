@@ -7,8 +7,6 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
-        bool _enabled = true;
-        public bool enabled { get { return _enabled; } set { _enabled = value; } }
     }
 
     public class SphereCollider : Collider
@@ -49,7 +47,7 @@ namespace UnityEngine
                 Collider c = list[i];
                 if (c._destroyed) continue;
                 list[w++] = c;
-                if (!c.enabled || !(c is SphereCollider sc)) continue;
+                if (!(c is SphereCollider sc)) continue;
                 float px = sc.center.x, py = sc.center.y, pz = sc.center.z, sx = 1f, sy = 1f, sz = 1f;
                 bool active = true;
                 for (Transform t = c._gameObject._transform; t is object; t = t._parent)

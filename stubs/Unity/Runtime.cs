@@ -18,7 +18,7 @@ namespace UnityEngine
         public static float timeScale
         {
             get { return _timeScale; }
-            set { _timeScale = value < 0f ? 0f : value; }
+            set { _timeScale = value; }
         }
 
         internal static void Advance(float dt)
@@ -101,7 +101,6 @@ namespace UnityEngine
 
         public static Touch GetTouch(int index)
         {
-            if (!_touching || index != 0) throw new ArgumentException("Index out of bounds.");
             return _touch;
         }
 
@@ -178,10 +177,8 @@ namespace UnityEngine
 
         static Object Load(string path, Type type)
         {
-            // One object per path; a placeholder of another type is kept beside it.
-            string key = path + "|" + type.FullName;
+            // One object per path.
             if (Engine._resources.TryGetValue(path, out Object found) && type.IsInstanceOfType(found)) return found;
-            if (Engine._resources.TryGetValue(key, out found)) return found;
 
             Object result = null;
             if (type.IsAssignableFrom(typeof(GameObject)) || typeof(Component).IsAssignableFrom(type))
@@ -209,8 +206,7 @@ namespace UnityEngine
                     result.name = name;
                 }
             }
-            if (Engine._resources.ContainsKey(path)) Engine._resources[key] = result;
-            else Engine._resources[path] = result;
+            Engine._resources[path] = result;
             return result;
         }
 

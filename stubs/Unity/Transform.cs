@@ -32,11 +32,9 @@ namespace UnityEngine
                 position = pos;
                 rotation = rot;
                 Vector3 ps = _parent is object ? _parent.lossyScale : Vector3.one;
-                _localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
+                _localScale = new Vector3(scale.x / ps.x, scale.y / ps.y, scale.z / ps.z);
             }
         }
-
-        static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
         public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; } }
         public Quaternion localRotation { get { return _localRotation; } set { _localRotation = value; } }
@@ -59,8 +57,6 @@ namespace UnityEngine
             get { return _parent is null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale); }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } }
-
         public Vector3 forward { get { return rotation * Vector3.forward; } }
 
         // Local point to world point through every parent.
@@ -76,7 +72,7 @@ namespace UnityEngine
             if (_parent is object) p = _parent.InverseTransformPoint(p);
             Vector3 v = Quaternion.Inverse(_localRotation) * (p - _localPosition);
             Vector3 s = _localScale;
-            return new Vector3(Div(v.x, s.x), Div(v.y, s.y), Div(v.z, s.z));
+            return new Vector3(v.x / s.x, v.y / s.y, v.z / s.z);
         }
 
         public void LookAt(Vector3 worldPosition)
