@@ -69,6 +69,7 @@ public class Enemy : Unit {
 		// Both radii scale with size. GetSizeRadius reports this agent radius.
 		_agent.radius = 0.8f * _characterData._size;
 		_shadow.orthographicSize = 0.7f * _characterData._size;
+		_shadow.enabled = true;
 
 		_hpUI.transform.localPosition = new Vector3(0, _characterData._size * 3.0f, 0);
 		_hpUI.transform.localScale = new Vector3(_characterData._size, _characterData._size, _characterData._size);
@@ -378,7 +379,7 @@ public class Enemy : Unit {
 
 			MoveUpdate();
 			// An exploding enemy damages its target and removes itself at once. It skips Damage
-			// and DIE, so no reward or kill is counted.
+			// and DIE, so no reward or kill is counted; a boss leaves its slot here instead.
 			if ( _weaponData._special == WEAPON_SPECIAL.EXPLOSION)
 			{
 				GameObject obj = ResourceManager.Load(_weaponData._damageEffect, null, transform.position);
@@ -390,6 +391,10 @@ public class Enemy : Unit {
 				
 				ResourceManager.ReleaseAtTime(obj, 3);
 				_targetUnit.Damage(_power);
+				if (_isBoss)
+				{
+					ObjectManager.RemoveBoss(this);
+				}
 				Release();
 			}else{
 				UpdateShot();

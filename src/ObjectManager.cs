@@ -834,10 +834,6 @@ public class ObjectManager : MonoBehaviour
             if (targetUnit.IsLive() != live)
                 continue;
 
-	    if ( live == false ) {
-		continue;
-	    }
-
             unitRadius = targetUnit.GetSizeRadius();
             // Squared centre distance minus squared size radius. Example: centre 5 away with
             // radius 3 gives 25 - 9 = 16, so sqrt gives 4. Overlapping units go negative, sqrt

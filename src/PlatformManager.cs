@@ -190,6 +190,18 @@ public class PlatformManager : MonoBehaviour
         else
         {
             Debug.Log("Google play game saved data load failed");
+
+            if (_saveProcess)
+            {
+                _saveProcess = false;
+                SaveResult(false);
+            }
+
+            if (_loadProcess)
+            {
+                _loadProcess = false;
+                LoadResult( string.Empty, string.Empty, true, true );
+            }
         }
     }
 

@@ -400,7 +400,7 @@ public class PlayScene : MonoBehaviour
 
 	public void Back()
 	{
-		if(_mode == PLAY_MODE.END) return;
+		if(_mode == PLAY_MODE.END || _mode == PLAY_MODE.CLEAR) return;
 		if(_mode == PLAY_MODE.RESULT)
 		{
 			_resultUI.Close();

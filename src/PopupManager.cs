@@ -62,7 +62,7 @@ public class PopupManager : MonoBehaviour
     {
         foreach ( GameObject go in _instance._popupList )
         {
-            if ( go != null && !go.activeInHierarchy )
+            if ( go != null )
             {
                 Destroy( go );
             }

@@ -19,6 +19,7 @@ public class Tutorial : MonoBehaviour
 
     private void Start()
     {
+        _stepList.Clear();
         _stepList.Add("armory");
         _stepList.Add("smg_buy");
         _stepList.Add("ok");

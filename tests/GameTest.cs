@@ -25,7 +25,6 @@ public abstract class GameTest : IDisposable
 	protected static void FreshStatics()
 	{
 		UserManager._first = false;
-		Tutorial._stepList.Clear();
 		Tutorial._buttonDic.Clear();
 		ObjectManager._currentPoint = 0;
 	}

@@ -357,6 +357,13 @@ public class JobTests : GameTest
 		Assert.Equal(1, PlayScene.GetViewRound());
 		Assert.True(UserManager.Load());
 		Assert.Equal("SMG", UserManager.GetPlayerWeaponData(0)._weaponData._name);
+
+		// A second new game in the same session: the tutorial has its six steps again, not twelve.
+		File.Delete(SavePath);
+		Restart();
+		Tap("Cancel");
+		Wait(1);
+		Assert.Equal(6, Tutorial._stepList.Count);
 	}
 
 	[Fact]

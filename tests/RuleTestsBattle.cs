@@ -162,5 +162,8 @@ public class BattleTests : RuleTest
 		Assert.DoesNotContain("[OK]", Screen());
 		Wait(0.2f);
 		Assert.Contains("[OK]", Screen());                // the clear panel, after 2 s
+		GameHost.Back();                                  // no pause, so no second give-up payout
+		Wait(0.1f);
+		Assert.DoesNotContain("[Giveup]", Screen());
 	}
 }
