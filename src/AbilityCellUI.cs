@@ -66,7 +66,7 @@ public class AbilityCellUI : MonoBehaviour
 	public void ResetInfo()
 	{
 		// The skill id must match a SKILL enum value.
-		int level = UserManager.GetSkillLevel((SKILL)(int)_data._id);
+		int level = UserManager.GetSkillLevel((SKILL)_data._id);
 		string source = StringManager.GetString("skill_info_" + _data._id);
 
 		// At max level the cost is not refreshed, so _currentCost keeps its last value.
@@ -114,7 +114,7 @@ public class AbilityCellUI : MonoBehaviour
 	/// </summary>
 	public void Buy()
 	{
-		int level = UserManager.GetSkillLevel((SKILL)(int)_data._id);
+		int level = UserManager.GetSkillLevel((SKILL)_data._id);
 		if(level >= _data._max)
 		{
 			return;
@@ -125,7 +125,7 @@ public class AbilityCellUI : MonoBehaviour
 		{
 			UserManager.AddMissionRawData("upgrade_ability",1);
 
-			UserManager.UpgradeSkill((SKILL)(int)_data._id);
+			UserManager.UpgradeSkill((SKILL)_data._id);
 			UserManager.Save();
 			
 			ResetInfo();

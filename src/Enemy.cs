@@ -35,7 +35,7 @@ public class Enemy : Unit {
 		{
 			lv = 1;
 		}
-		_level = (SInt32)lv;
+		_level = lv;
 		_isBoss = boss;
 		_dashed = false;
 
@@ -47,25 +47,25 @@ public class Enemy : Unit {
 		if (boss == true)
 		{
 			float resist = UserManager.GetSkillValue(SKILL.BOSS_ARMOR);
-			ResetWeaponData(_characterData._weaponData, (int)((float)_characterData.GetPower(lv) * (100.0f - resist) / 100.0f));
+			ResetWeaponData(_characterData._weaponData, (int)(_characterData.GetPower(lv) * (100.0f - resist) / 100.0f));
 		}else if (_characterData._weaponData != null && _characterData._weaponData._special == WEAPON_SPECIAL.EXPLOSION)
 		{
 			float resist = UserManager.GetSkillValue(SKILL.EXPLOSION_ARMOR);
-			ResetWeaponData(_characterData._weaponData, (int)((float)_characterData.GetPower(lv) * (100.0f - resist) / 100.0f));
+			ResetWeaponData(_characterData._weaponData, (int)(_characterData.GetPower(lv) * (100.0f - resist) / 100.0f));
 		}else
 		{
 			ResetWeaponData(_characterData._weaponData, _characterData.GetPower(lv));
 		}
 
 		// Adds up to lv*0.02 random speed, e.g. up to 0.2 at level 10.
-		_speed = _characterData._speed + (SFloat)(Random.Range(0, (float)lv) * 0.02f);
+		_speed = _characterData._speed + Random.Range(0, (float)lv) * 0.02f;
 
 		if (_agent == null)
 		{
 			_agent = GetComponent<NavMeshAgent>();
 		}
 		_agent.enabled = true;
-		_agent.speed = (float)_speed;
+		_agent.speed = _speed;
 		// Both radii scale with size. GetSizeRadius reports this agent radius.
 		_agent.radius = 0.8f * _characterData._size;
 		_shadow.orthographicSize = 0.7f * _characterData._size;
@@ -88,8 +88,8 @@ public class Enemy : Unit {
 		
 		_died = false;
 		// Max HP must be set before SetHP, which clamps to it and divides by it.
-		_maxHP = (SFloat)(float)_characterData.GetHP(lv);
-		SetHP((float)_maxHP);
+		_maxHP = _characterData.GetHP(lv);
+		SetHP(_maxHP);
 		SetStatus(UNIT_STATUS.IDLE);
 	}
 
@@ -122,12 +122,12 @@ public class Enemy : Unit {
 	/// </summary>
 	public void SetHP(float hp)
 	{
-		if ((SFloat)hp > _maxHP)
+		if (hp > _maxHP)
 		{
-			hp = (float)_maxHP;
+			hp = _maxHP;
 		}
-		_currentHP = (SFloat)hp;
-		float per = hp / (float)_maxHP;
+		_currentHP = hp;
+		float per = hp / _maxHP;
 		_hpBar.transform.localScale = new Vector3(per, 1, 1);
 
 		if (hp > 0)
@@ -173,7 +173,7 @@ public class Enemy : Unit {
 			{
 				_agent.Resume();
 			}
-			_agent.speed = (float)_speed;
+			_agent.speed = _speed;
 			_ani.SetAnimation(UNIT_STATUS.MOVE, _characterData._weaponData._ani, _agent.speed);
 			break;
 		case UNIT_STATUS.DASH:
@@ -183,11 +183,11 @@ public class Enemy : Unit {
 				_agent.Resume();
 			}
 			// A dash runs at ten times normal speed.
-			_agent.speed = (float)_speed * 10.0f;
+			_agent.speed = _speed * 10.0f;
 			_ani.SetAnimation(UNIT_STATUS.MOVE, _characterData._weaponData._ani, _agent.speed);
 			break;
 		case UNIT_STATUS.SHOT_READY:
-			_agent.speed = (float)_speed;
+			_agent.speed = _speed;
 			if (_agent.isActiveAndEnabled == true)
 			{
 				_agent.Resume();
@@ -428,8 +428,8 @@ public class Enemy : Unit {
 	{
 		// Repeat hits on a dead enemy are ignored, so reward and kill counts happen once.
 		if (!IsLive()) return;
-		SetHP((float)_currentHP - d);
-		if (_currentHP <= (SFloat)0.0f)
+		SetHP(_currentHP - d);
+		if (_currentHP <= 0.0f)
 		{
 			// The death weapon fires before DIE, while the body is still in place.
 			if (_characterData._dieWeaponData != null)
@@ -439,18 +439,18 @@ public class Enemy : Unit {
 
 			// Reward is base times level, e.g. 5*3 = 15. The boss multiplier applies only above 1:
 			// 15*1.5 gives 22.
-			int reward =  (int)_characterData._reward * (int)_level;
+			int reward =  _characterData._reward * _level;
 			if (_isBoss)
 			{
 				float r = UserManager.GetSkillValue(SKILL.RICH_BOSS);
-				if ((float)r > 1.0f)
+				if (r > 1.0f)
 				{
-					reward = (int)((float)reward * (float)r);
+					reward = (int)(reward * r);
 				}
 				UserManager._bossKillCount++;
 			}else{
 				// An id above 200 counts as special and also shows a reward popup.
-				if (_characterData._id > (SInt32)200)
+				if (_characterData._id > 200)
 				{
 					UserManager._specialKillCount++;
 				}else{
@@ -460,13 +460,13 @@ public class Enemy : Unit {
 
 			if (UserManager._isPerfect)
 			{
-				UserManager._perfectKill += (SInt32)1;
+				UserManager._perfectKill += 1;
 			}
 
 			ObjectManager.AddPoint(reward);
 
 			SetStatus(UNIT_STATUS.DIE);
-			if (_characterData._id > (SInt32)200)
+			if (_characterData._id > 200)
 			{
 				GameObject ui = ResourceManager.Load("UI/RewardUI", null, this.transform.position + new Vector3(0, 0, 3));
 				ui.GetComponent<BattleRewardUI>().Initialize(reward);

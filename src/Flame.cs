@@ -70,7 +70,7 @@ public class Flame : MonoBehaviour {
 
 		_damagedUnit.Add(u);
 		// Power is per second: power 50 deals 10 per 0.2 second tick.
-		u.Damage((float)_power * _damageDelay);
+		u.Damage(_power * _damageDelay);
 		if (_data._damageEffect != null)
 		{
 			GameObject obj = ResourceManager.Load(_data._damageEffect, u.transform, Vector3.zero);

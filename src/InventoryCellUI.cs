@@ -36,7 +36,7 @@ public class InventoryCellUI : MonoBehaviour
 		_power.text = data._weaponData.GetPower(data._level).ToString();
 		_distance.text = data._weaponData._distance.ToString();
 		_time.text = data._weaponData._time.ToString();
-		_lv.text = string.Format("LV{0}", (int)_data._level);
+		_lv.text = string.Format("LV{0}", _data._level);
 
 		_currentCost = data._weaponData.GetUpgradeCost(data._level);
 		_cost.text = Util.IntToCommaString(_currentCost);

@@ -72,7 +72,7 @@ public class LightSaber : MonoBehaviour {
 			}
 
 			if (!u.IsLive()) continue;
-			u.Damage((float)_power * _damageTime);
+			u.Damage(_power * _damageTime);
 			
 			if (_data._damageEffect != null)
 			{

@@ -46,7 +46,7 @@ public class LobbyScene : MonoBehaviour
 			// 1440x2960 becomes 720x1480.
 			if (currentResolution.width > 720)
 			{
-				float widthRate = (float)720 / currentResolution.width;
+				float widthRate = 720.0f / currentResolution.width;
 				float height = currentResolution.height * widthRate;
 				Screen.SetResolution(720,(int)height,true);
 			}

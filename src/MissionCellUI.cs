@@ -110,7 +110,7 @@ public class MissionCellUI : MonoBehaviour
 
 				_process.transform.localScale = new Vector3(1, 1, 1);
 				// Shows count/count rather than the raw counter, which can run past the target.
-				_processNum.text = string.Format("{0}/{0}", (int)_data._count);
+				_processNum.text = string.Format("{0}/{0}", _data._count);
 			}
 			else
 			{
@@ -122,7 +122,7 @@ public class MissionCellUI : MonoBehaviour
 				// 0.3.
 				float rate = (float)current / _data._count;
 				_process.transform.localScale = new Vector3(rate, 1, 1);
-				_processNum.text = string.Format("{0}/{1}", current, (int)_data._count);
+				_processNum.text = string.Format("{0}/{1}", current, _data._count);
 			}
 		}
 	}

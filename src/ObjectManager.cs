@@ -163,7 +163,7 @@ public class ObjectManager : MonoBehaviour
 			GameObject obj = ResourceManager.Load( "Prefab/Bullet", null, pos );
 			Bullet	bullet	= obj.GetComponent<Bullet>();
 
-	                bullet.Initialize( TEAM.PLAYER, unit, Vector3.zero, (int)_instance._sniperSupportPower, _instance._sniperWeaponData );
+	                bullet.Initialize( TEAM.PLAYER, unit, Vector3.zero, _instance._sniperSupportPower, _instance._sniperWeaponData );
 		}
 	}
     }
@@ -510,8 +510,7 @@ public class ObjectManager : MonoBehaviour
     static public Vector3 GetBossDirection(int i)
     {
         // 보스
-        Vector3 result = _instance._boss[i].transform.position - _instance._playerController.transform.position;
-        return result;
+        return _instance._boss[i].transform.position - _instance._playerController.transform.position;
     }
 
     static public bool CheckBoss(int i)

@@ -234,18 +234,18 @@ public class PlayScene : MonoBehaviour
 		UserManager.AddMissionRawData("play_count",1);
 		UserManager.NewRecordMissionRawData("round",GetViewRound());
 
-		UserManager._lastPoint = ObjectManager.GetPoint() + (int)((float)ObjectManager.GetPoint() * UserManager.GetSkillValue(SKILL.FOOD_BONUS) * 0.01f);
+		UserManager._lastPoint = ObjectManager.GetPoint() + (int)(ObjectManager.GetPoint() * UserManager.GetSkillValue(SKILL.FOOD_BONUS) * 0.01f);
 
-		UserManager.AddFood((int)UserManager._lastPoint);
-		UserManager.NewRecordMissionRawData("get_reward",(int)UserManager._lastPoint);
+		UserManager.AddFood(UserManager._lastPoint);
+		UserManager.NewRecordMissionRawData("get_reward",UserManager._lastPoint);
 
 		UserManager.NewRecordMissionRawData("play_time_once",(int)UserManager._playTime);
-		UserManager.NewRecordMissionRawData("perfect_kill",(int)UserManager._perfectKill);
+		UserManager.NewRecordMissionRawData("perfect_kill",UserManager._perfectKill);
 		UserManager.AddMissionRawData("play_time_total",(int)UserManager._playTime);
 
-		UserManager.AddMissionRawData("normal_kill",(int)UserManager._normalKillCount);
-		UserManager.AddMissionRawData("special_kill",(int)UserManager._specialKillCount);
-		UserManager.AddMissionRawData("boss_kill",(int)UserManager._bossKillCount);
+		UserManager.AddMissionRawData("normal_kill",UserManager._normalKillCount);
+		UserManager.AddMissionRawData("special_kill",UserManager._specialKillCount);
+		UserManager.AddMissionRawData("boss_kill",UserManager._bossKillCount);
 
 		// The best view round gates the Skip button in NextRound.
 		if(UserManager._maxRound < GetViewRound()) UserManager._maxRound = GetViewRound();
@@ -449,7 +449,7 @@ public class PlayScene : MonoBehaviour
 
 		if(_currentEnemyCount <= _maxEnemyCount)
 		{
-			_enemyProcess.transform.localScale = new Vector3((float)_currentEnemyCount / (float)_maxEnemyCount,1,1);
+			_enemyProcess.transform.localScale = new Vector3((float)_currentEnemyCount / _maxEnemyCount,1,1);
 		}
 		else
 		{

@@ -25,7 +25,7 @@ public class Player : Unit {
 		{
 			// The inventory weapon is used at inventory level. Without an inventory, the default
 			// pistol is used at level 1.
-			ResetWeaponData(_invenData._weaponData, _invenData._weaponData.GetPower((int)_invenData._level));
+			ResetWeaponData(_invenData._weaponData, _invenData._weaponData.GetPower(_invenData._level));
 		}else{
 			WeaponData d = DataManager.GetWeaponData("Default_Pistol");	
 			ResetWeaponData(d, d.GetPower(1));

@@ -69,7 +69,7 @@ public class ResultUI : MonoBehaviour
 		if(_adPoint != null)
 		{
 			// Shows the total after the ad: the base points times the multiplier.
-			_adPoint.text = Util.IntToCommaString(UserManager._lastPoint * (int)_ad);
+			_adPoint.text = Util.IntToCommaString(UserManager._lastPoint * _ad);
 		}
 
 		_group.alpha = 0;
@@ -100,7 +100,7 @@ public class ResultUI : MonoBehaviour
 			// The success popup adds _lastPoint back in, so the grant covers only the extra
 			// (multiplier - 1) share, raised by the AD_BONUS skill percent. With x3, a bonus of 10
 			// and 1,000 points: 2 + 0.2 = 2.2, which adds 2,200.
-			float addValue = (int)_ad - 1.0f;
+			float addValue = _ad - 1.0f;
 			addValue += addValue * UserManager.GetSkillValue(SKILL.AD_BONUS) / 100f;
 			int addPoint = (int)(UserManager._lastPoint * addValue);
 

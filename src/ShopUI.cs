@@ -37,8 +37,7 @@ public class ShopUI : MonoBehaviour
 
 	private void Update()
 	{
-		long currentTime = Util.GetSystemTime();
-		long time = currentTime - UserManager._lastADTime;
+		long time = Util.GetSystemTime() - UserManager._lastADTime;
 		// Locks the ad button until 600 has passed since the last rewarded ad, showing what
 		// remains.
 		if(time < 600)
@@ -69,7 +68,7 @@ public class ShopUI : MonoBehaviour
 
 	public void ResetAdInfo()
 	{
-		_adLevel.text = string.Format("LV {0}", (int)UserManager._adLevel);
+		_adLevel.text = string.Format("LV {0}", UserManager._adLevel);
 		_adValue.text = Util.IntToCommaString(5000 * UserManager._adLevel);
 	}
 
@@ -126,7 +125,7 @@ public class ShopUI : MonoBehaviour
 
 		PopupManager.OKPopup(0, "shop_success", null);
 
-		Analytics.Transaction(pID, (decimal)data._cost, "USD");
+		Analytics.Transaction(pID, data._cost, "USD");
 	}
 
 	public void Close()

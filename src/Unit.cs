@@ -581,8 +581,7 @@ public class Unit : MonoBehaviour
     {
         // The poison bullet starts and aims at the unit's own position, and Finish is called at
         // once.
-        var shotPos = transform.position + Vector3.zero;
-        var g = ResourceManager.Load("Prefab/Bullet", null, shotPos);
+        var g = ResourceManager.Load("Prefab/Bullet", null, transform.position);
         var bullet = g.GetComponent<Bullet>();
         bullet.Initialize(_team, null, transform.position, GetPower(), data);
         bullet.Finish();
