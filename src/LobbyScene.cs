@@ -350,8 +350,8 @@ public class LobbyScene : MonoBehaviour
 		Vector3 rot = _playerList.transform.localRotation.eulerAngles;
 
 		int index = 5 - ((int)rot.y / 60);
-		int remind = ((int)rot.y % 60);
-		if(remind > 30)
+		int remainder = ((int)rot.y % 60);
+		if(remainder > 30)
 		{
 			SetPlayerIndex(index);
 		}

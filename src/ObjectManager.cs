@@ -212,7 +212,7 @@ public class ObjectManager : MonoBehaviour
 
     static public void GenerateStartingEnemy(Vector3 center, float min, float max, int count)
     {
-        List<RegenPoint> tempRegenPointTist = new List<RegenPoint>();
+        List<RegenPoint> tempRegenPointList = new List<RegenPoint>();
 
         // The bounds are squared so they compare against sqrMagnitude without a square root.
         // Example: 15 and 70 become 225 and 4900.
@@ -235,24 +235,24 @@ public class ObjectManager : MonoBehaviour
             if (distance > max)
                 continue;
 
-            tempRegenPointTist.Add(point);
+            tempRegenPointList.Add(point);
         }
 
         for (int i = 0; i < count; ++i)
         {
-            if (tempRegenPointTist.Count == 0)
+            if (tempRegenPointList.Count == 0)
                 break;
 
             // Points are drawn without replacement, so no two starting enemies share a point. The
             // count is capped by the number of candidates.
-            RegenPoint point = tempRegenPointTist[Random.Range(0, tempRegenPointTist.Count)];
+            RegenPoint point = tempRegenPointList[Random.Range(0, tempRegenPointList.Count)];
             if (point == null)
             {
                 continue;
             }
 
             GenerateNormalEnemy(point.transform.position);
-            tempRegenPointTist.Remove(point);
+            tempRegenPointList.Remove(point);
         }
     }
 
@@ -403,7 +403,7 @@ public class ObjectManager : MonoBehaviour
         }
     }
 
-    private IEnumerator CreateEenemyTimer(Vector3 pos, int count, float gapTime)
+    private IEnumerator CreateEnemyTimer(Vector3 pos, int count, float gapTime)
     {
         for ( int i = 0; i < count; ++i )
         {

@@ -104,11 +104,11 @@ public class PurchaseManager : MonoBehaviour
             bool finished = Convert.ToBoolean(item.GetAttribute("finish"));
             string eReceipt = item.GetAttribute("e_receipt");
 
-            AddPurcahsedItem(eReceipt, receipt, tID, pID, finished);
+            AddPurchasedItem(eReceipt, receipt, tID, pID, finished);
         }
     }
 
-    private void AddPurcahsedItem(string receipt, string tID, string pID, bool finished)
+    private void AddPurchasedItem(string receipt, string tID, string pID, bool finished)
     {
         if (tID == string.Empty)
         {
@@ -116,11 +116,11 @@ public class PurchaseManager : MonoBehaviour
             return;
         }
 
-        Debug.Log("AddPurcahsedItem " + tID);
-        AddPurcahsedItem(string.Empty, receipt, tID, pID, finished);
+        Debug.Log("AddPurchasedItem " + tID);
+        AddPurchasedItem(string.Empty, receipt, tID, pID, finished);
     }
 
-    private void AddPurcahsedItem(string eReceipt, string receipt, string tID, string pID, bool finished)
+    private void AddPurchasedItem(string eReceipt, string receipt, string tID, string pID, bool finished)
     {
         for (int i = 0; i < _purchasedList.Count; ++i)
         {
@@ -131,7 +131,7 @@ public class PurchaseManager : MonoBehaviour
             }
         }
 
-        Debug.Log("AddPurcahsedItem " + tID);
+        Debug.Log("AddPurchasedItem " + tID);
 
         PurchaseData data = new PurchaseData();
         data._eReceipt = eReceipt;
@@ -142,9 +142,9 @@ public class PurchaseManager : MonoBehaviour
         _purchasedList.Add(data);
     }
 
-    private PurchaseData GetPurcahsedItem(string tID)
+    private PurchaseData GetPurchasedItem(string tID)
     {
-        Debug.Log("GetPurcahsedItem " + tID);
+        Debug.Log("GetPurchasedItem " + tID);
         for (int i = 0; i < _purchasedList.Count; ++i)
         {
             if (_purchasedList[i]._tID.Equals(tID))
@@ -252,11 +252,11 @@ public class PurchaseManager : MonoBehaviour
                     {
                         if (purchase.OrderId.Length > 0)
                         {
-                            AddPurcahsedItem(purchase.Signature, purchase.OriginalJson, purchase.OrderId, purchase.SKU, false);
+                            AddPurchasedItem(purchase.Signature, purchase.OriginalJson, purchase.OrderId, purchase.SKU, false);
                         }
                         else
                         {
-                            AddPurcahsedItem(purchase.Signature, purchase.OriginalJson, Convert.ToString(purchase.Time), purchase.SKU, false);
+                            AddPurchasedItem(purchase.Signature, purchase.OriginalJson, Convert.ToString(purchase.Time), purchase.SKU, false);
                         }
                     }
                 }
@@ -281,7 +281,7 @@ public class PurchaseManager : MonoBehaviour
         {
             Debug.Log("Google purchase init success");
             AndroidInAppPurchaseManager.Client.RetrieveProducDetails();
-            AndroidInAppPurchaseManager.ActionRetrieveProducsFinished += OnRetrieveProductsFinised;
+            AndroidInAppPurchaseManager.ActionRetrieveProducsFinished += OnRetrieveProductsFinished;
         }
         else
         {
@@ -296,9 +296,9 @@ public class PurchaseManager : MonoBehaviour
         }
     }
 
-    private void OnRetrieveProductsFinised(BillingResult result)
+    private void OnRetrieveProductsFinished(BillingResult result)
     {
-        AndroidInAppPurchaseManager.ActionRetrieveProducsFinished -= OnRetrieveProductsFinised;
+        AndroidInAppPurchaseManager.ActionRetrieveProducsFinished -= OnRetrieveProductsFinished;
 
         //we succeed to connect to the bill service
         if (result.IsSuccess)
@@ -342,11 +342,11 @@ public class PurchaseManager : MonoBehaviour
 
         if (Purchase.OrderId != null && Purchase.OrderId.Length > 0)
         {
-            AddPurcahsedItem(Purchase.Signature, Purchase.OriginalJson, Purchase.OrderId, Purchase.SKU, false);
+            AddPurchasedItem(Purchase.Signature, Purchase.OriginalJson, Purchase.OrderId, Purchase.SKU, false);
         }
         else
         {
-            AddPurcahsedItem(Purchase.Signature, Purchase.OriginalJson, Convert.ToString(Purchase.Time), Purchase.SKU, false);
+            AddPurchasedItem(Purchase.Signature, Purchase.OriginalJson, Convert.ToString(Purchase.Time), Purchase.SKU, false);
         }
 
         _currentData = null;
