@@ -455,8 +455,8 @@ public class ObjectManager : MonoBehaviour
         if (bossData == null)
             return;
 
-        // Three matches _boss.Length, and bossData._boss needs at least three ids.
-        for (int i = 0; i < 3; ++i)
+        // bossData._boss needs an id for each boss slot.
+        for (int i = 0; i < _instance._boss.Length; ++i)
         { 
             Enemy enemy = CreateEnemy();
             if (enemy == null)
